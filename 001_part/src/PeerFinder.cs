@@ -39,6 +39,8 @@ public class PeerFinder
 	public static int MaxConnections;
 	public static int MaxAttempts = 30;
 	public static int AppPort;
+	//###USAGE: Where the announces go; point it at the other device's address where broadcasts can't be used.
+	public static IPAddress AnnounceAddress = IPAddress.Broadcast;
 	
 	private static byte[] AnnounceMagic = new byte[]{ 0xFA, 0x7D, 0x64, 0x14};
 	private static byte[] ConnectMagic = new byte[]{ 0xFA, 0x7D, 0x64, 0x15};
@@ -143,7 +145,7 @@ public class PeerFinder
 		bFinished = false;
 		
 		Log("PeerFinder Thread Started");
-		IPEndPoint AnnounceDestination = new IPEndPoint(IPAddress.Broadcast, AppPort);
+		IPEndPoint AnnounceDestination = new IPEndPoint(AnnounceAddress, AppPort);
 		
 		string DataToSend = NetworkUtilities.GetIP() + ";" + NetworkUtilities.GetDeviceName();
 		

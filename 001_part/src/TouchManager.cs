@@ -268,6 +268,131 @@ public class TouchManager
 		PinchMonitors.Add(new PinchMonitor(MonitorFunction, InPinchIn, InPinchOut, MinOpenDeltaMagnitude, MaxClosedDeltaMagnitude, new Vector2(Top, Left), new Vector2(Bottom, Right), MinPinchTime, MaxPinchTime));
 	}
 
+	////////////////////////////
+	///Main loop: reads each tracked touch and calls the monitors its gesture satisfies. Call once a frame.
+	public void Update()
+	{
+		if(TrackingMonitors == null)
+			return;
+		
+		ArrayList DownMonitors = new ArrayList();
+		foreach(TouchMonitor CurMonitor in TrackingMonitors)
+		{
+			TouchPhaseEnum Phase;
+			Vector2 Position;
+			CurMonitor.LastPhase = CurMonitor.CurrentPhase;
+			if(!InternalTouchManager.GetTouchPhase(CurMonitor.TouchID, out Phase) || !InternalTouchManager.GetTouchPosition(CurMonitor.TouchID, out Position))
+			{
+				// A touch that is gone without ending makes no gesture.
+				CurMonitor.CurrentPhase = TouchPhaseEnum.CANCELED;
+				CurMonitor.TouchDownTime = -1.0f;
+				continue;
+			}
+			
+			CurMonitor.CurrentPhase = Phase;
+			CurMonitor.CurrentTouch = ActualToRelative(Position);
+			if(Phase == TouchPhaseEnum.BEGAN || CurMonitor.TouchDownTime < 0.0f)
+			{
+				CurMonitor.StartTouch = CurMonitor.CurrentTouch;
+				CurMonitor.TouchDownTime = Time.time;
+			}
+			DownMonitors.Add(CurMonitor);
+		}
+		
+		CheckPinches(DownMonitors);
+		foreach(TouchMonitor CurMonitor in DownMonitors)
+		{
+			Vector2 Delta = CurMonitor.CurrentTouch - CurMonitor.StartTouch;
+			float TouchTime = Time.time - CurMonitor.TouchDownTime;
+			if(CurMonitor.CurrentPhase == TouchPhaseEnum.ENDED)
+			{
+				CheckTaps(CurMonitor, Delta, TouchTime);
+				CheckSwipes(CurMonitor, Delta, TouchTime);
+			}
+			else if(CurMonitor.CurrentPhase != TouchPhaseEnum.CANCELED && DragMonitors != null)
+			{
+				foreach(DragMonitor CurDrag in DragMonitors)
+				{
+					if(Delta.sqrMagnitude >= CurDrag.MinSqDeltaMagnitude)
+						CurDrag.MonitorFunction(CurMonitor.StartTouch, Delta, CurMonitor.TouchID);
+				}
+			}
+			
+			if(CurMonitor.CurrentPhase == TouchPhaseEnum.ENDED || CurMonitor.CurrentPhase == TouchPhaseEnum.CANCELED)
+				CurMonitor.TouchDownTime = -1.0f;
+		}
+	}
+	
+	private void CheckTaps(TouchMonitor CurMonitor, Vector2 Delta, float TouchTime)
+	{
+		if(TapMonitors == null)
+			return;
+		
+		foreach(TapMonitor CurTap in TapMonitors)
+		{
+			if(Delta.sqrMagnitude <= CurTap.MaxDeltaMagnitudeSq && TouchTime >= CurTap.MinTapTime && TouchTime <= CurTap.MaxTapTime
+				&& IsInArea(CurMonitor.StartTouch, CurTap.UpperLeft, CurTap.LowerRight))
+				CurTap.MonitorFunction(CurMonitor.CurrentTouch, TouchTime, CurMonitor.TouchID);
+		}
+	}
+	
+	private void CheckSwipes(TouchMonitor CurMonitor, Vector2 Delta, float TouchTime)
+	{
+		if(DirSwipeMonitors == null)
+			return;
+		
+		SwipeDirection Direction = GetSwipeDirectionForDelta(Delta);
+		foreach(DirSwipeMonitor CurSwipe in DirSwipeMonitors)
+		{
+			bool bAllowed = (Direction == SwipeDirection.Left && CurSwipe.SwipeLeft) || (Direction == SwipeDirection.Right && CurSwipe.SwipeRight)
+				|| (Direction == SwipeDirection.Up && CurSwipe.SwipeUp) || (Direction == SwipeDirection.Down && CurSwipe.SwipeDown);
+			if(bAllowed && Delta.sqrMagnitude >= CurSwipe.MinDeltaMagnitudeSq && TouchTime >= CurSwipe.MinSwipeTime && TouchTime <= CurSwipe.MaxSwipeTime
+				&& IsInArea(CurMonitor.StartTouch, CurSwipe.UpperLeft, CurSwipe.LowerRight))
+				CurSwipe.MonitorFunction(Direction, CurMonitor.StartTouch, TouchTime, CurMonitor.TouchID);
+		}
+	}
+	
+	// A pair of touches is judged once, in the frame the first of them ends.
+	private void CheckPinches(ArrayList DownMonitors)
+	{
+		if(PinchMonitors == null)
+			return;
+		
+		for(int i = 0; i < DownMonitors.Count; ++i)
+		{
+			for(int j = i + 1; j < DownMonitors.Count; ++j)
+			{
+				TouchMonitor First = (TouchMonitor)DownMonitors[i];
+				TouchMonitor Second = (TouchMonitor)DownMonitors[j];
+				if(First.CurrentPhase != TouchPhaseEnum.ENDED && Second.CurrentPhase != TouchPhaseEnum.ENDED)
+					continue;
+				
+				float StartSq = (First.StartTouch - Second.StartTouch).sqrMagnitude;
+				float EndSq = (First.CurrentTouch - Second.CurrentTouch).sqrMagnitude;
+				float PinchTime = Time.time - Mathf.Max(First.TouchDownTime, Second.TouchDownTime);
+				Vector4 Finger1 = new Vector4(First.StartTouch.x, First.StartTouch.y, First.CurrentTouch.x, First.CurrentTouch.y);
+				Vector4 Finger2 = new Vector4(Second.StartTouch.x, Second.StartTouch.y, Second.CurrentTouch.x, Second.CurrentTouch.y);
+				foreach(PinchMonitor CurPinch in PinchMonitors)
+				{
+					if(PinchTime < CurPinch.MinPinchTime || PinchTime > CurPinch.MaxPinchTime
+						|| !IsInArea(First.StartTouch, CurPinch.UpperLeft, CurPinch.LowerRight) || !IsInArea(Second.StartTouch, CurPinch.UpperLeft, CurPinch.LowerRight))
+						continue;
+					
+					if(CurPinch.PinchIn && StartSq >= CurPinch.MinDeltaOpenMagnitudeSq && EndSq <= CurPinch.MaxDeltaClosedMagnitudeSq)
+						CurPinch.MonitorFunction(PinchType.In, Finger1, Finger2, PinchTime, First.TouchID, Second.TouchID);
+					else if(CurPinch.PinchOut && StartSq <= CurPinch.MaxDeltaClosedMagnitudeSq && EndSq >= CurPinch.MinDeltaOpenMagnitudeSq)
+						CurPinch.MonitorFunction(PinchType.Out, Finger1, Finger2, PinchTime, First.TouchID, Second.TouchID);
+				}
+			}
+		}
+	}
+	
+	// Areas are packed with x holding Top or Bottom and y holding Left or Right.
+	private static bool IsInArea(Vector2 Point, Vector2 UpperLeft, Vector2 LowerRight)
+	{
+		return Point.y >= UpperLeft.x && Point.y <= LowerRight.x && Point.x >= UpperLeft.y && Point.x <= LowerRight.y;
+	}
+
 	// helpers
 	public static Vector2 ActualToRelative(Vector2 Actual)
 	{

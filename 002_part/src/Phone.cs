@@ -323,7 +323,7 @@ public class Phone : MonoBehaviour
         TrademarkInfo.Inst.lastCheckedGame.bTakenDown = true;
 
         Message message = new Message();
-        message.to = sending.to.Text.Substring(3);
+        message.to = sending.to.Text.Substring(4);
         message.from = "Me";
         message.title = sending.title.Text;
         message.body = sending.body.Text;
