@@ -69,6 +69,7 @@ public class NetworkManager : MonoBehaviour
         }
         
         JoinedHost = Host;
+        bTimeSynced = false;
         NetworkUtilities.bIsServer = bIsServer;
         if (bIsServer)
         {

@@ -123,10 +123,10 @@ public class NetworkUtilities
     
     
     
-    //###USAGE: The finder can answer a join more than once, so a running sync is left alone.
+    //###USAGE: The finder can answer a join more than once, so a running or finished sync is left alone.
     public static void StartTimeSync(NetworkHost PeerToSyncWith)
     {
-        if (!TimeSync.bKeepSyncing)
+        if (!TimeSync.bKeepSyncing && !NetworkManager.bTimeSynced)
         {
             TimeSync.Start(PeerFinder.AppPort + 1, PeerToSyncWith);
         }
