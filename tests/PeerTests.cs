@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class PeerTests
+{
+    static string Run(string file, string args)
+    {
+        ProcessStartInfo start = new ProcessStartInfo(file, args);
+        start.RedirectStandardOutput = true;
+        start.RedirectStandardError = true;
+        using (Process process = Process.Start(start))
+        {
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, file + " " + args + ": " + process.StandardError.ReadToEnd());
+            return output;
+        }
+    }
+
+    static double ClockOffset(string output)
+    {
+        string[] time = output.Split('\n').Last(line => line.StartsWith("time ")).Split(' ');
+        return double.Parse(time[1], CultureInfo.InvariantCulture) - double.Parse(time[3], CultureInfo.InvariantCulture);
+    }
+
+    // Two example peers on two test hosts: network namespaces joined by a veth pair.
+    [Fact]
+    public void TwoDevicesFindEachOtherConnectAndAgreeOnTheClock()
+    {
+        string a = "gpa" + Environment.ProcessId, b = "gpb" + Environment.ProcessId;
+        string example = Path.Combine(AppContext.BaseDirectory, "Example.dll");
+        try
+        {
+            Run("ip", "netns add " + a);
+            Run("ip", "netns add " + b);
+            Run("ip", "link add va" + Environment.ProcessId + " netns " + a + " type veth peer name vb" + Environment.ProcessId + " netns " + b);
+            Run("ip", "-n " + a + " addr add 10.233.77.1/24 dev va" + Environment.ProcessId);
+            Run("ip", "-n " + b + " addr add 10.233.77.2/24 dev vb" + Environment.ProcessId);
+            Run("ip", "-n " + a + " link set va" + Environment.ProcessId + " up");
+            Run("ip", "-n " + b + " link set vb" + Environment.ProcessId + " up");
+
+            string alpha = null, beta = null;
+            Thread first = new Thread(() => alpha = Run("ip", "netns exec " + a + " dotnet " + example + " peer 47000 10.233.77.2 Alpha wait 9"));
+            first.Start();
+            Thread.Sleep(1500);
+            beta = Run("ip", "netns exec " + b + " dotnet " + example + " peer 47000 10.233.77.1 Beta connect 8");
+            first.Join();
+
+            Assert.Contains("found Beta 10.233.77.2", alpha);
+            Assert.Contains("found Alpha 10.233.77.1", beta);
+            Assert.Contains("prompt Beta, accepting", alpha);
+            Assert.Contains("joined 10.233.77.2 as server", alpha);
+            Assert.Contains("joined 10.233.77.1 as client", beta);
+            Assert.Single(beta.Split('\n'), line => line.StartsWith("synced offset"));
+            Assert.DoesNotContain("synced", alpha);
+            Assert.InRange(Math.Abs(ClockOffset(alpha) - ClockOffset(beta)), 0, 0.05);
+        }
+        finally
+        {
+            Process.Start("ip", "netns del " + a).WaitForExit();
+            Process.Start("ip", "netns del " + b).WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void BothSidesPickTheSameServer()
+    {
+        NetworkUtilities.NetworkHost low = NetworkUtilities.NetworkHost.CreateHost("10.0.0.1");
+        NetworkUtilities.NetworkHost high = NetworkUtilities.NetworkHost.CreateHost("10.0.0.2");
+        Assert.Same(low, NetworkUtilities.GetServerHostForConnection(new List<NetworkUtilities.NetworkHost> { low, high }));
+        Assert.Same(low, NetworkUtilities.GetServerHostForConnection(new List<NetworkUtilities.NetworkHost> { high, low }));
+    }
+
+    // A fake peer announces on loopback, then goes quiet.
+    [Fact]
+    public void APeerIsListedOnceAndDroppedAfterItsSilence()
+    {
+        const int port = 47100;
+        Host.Reset();
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        List<string> found = new List<string>(), lost = new List<string>();
+        NetworkUtilities.PeerFoundDelegate = Client => found.Add(Client.ClientName);
+        NetworkUtilities.PeerLostDelegate = Client => lost.Add(Client.ClientName);
+        PeerFinder.AnnounceAddress = IPAddress.Loopback;
+        PeerFinder.Start(port);
+        try
+        {
+            byte[] magic = { 0xFA, 0x7D, 0x64, 0x14 };
+            byte[] announce = magic.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray();
+            using (UdpClient ghost = new UdpClient())
+            {
+                for (int i = 0; i < 30; ++i)
+                {
+                    ghost.Send(announce, announce.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    Host.Step(0.05f);
+                    Thread.Sleep(50);
+                }
+            }
+            Assert.Equal(new[] { "Ghost" }, found);
+            Assert.Equal("127.0.0.2", Assert.Single(PeerFinder.GetClientList()).Client.IP);
+
+            Thread.Sleep(300);
+            float quietSince = Time.timeSinceLevelLoad;
+            while (lost.Count == 0 && Time.timeSinceLevelLoad < quietSince + 10)
+                Host.Step(0.05f);
+            Assert.Equal(new[] { "Ghost" }, lost);
+            Assert.InRange(Time.timeSinceLevelLoad - quietSince, NetworkUtilities.NetworkDelayBeforeAssumingMessageSent, NetworkUtilities.NetworkDelayBeforeAssumingMessageSent + 0.5f);
+            Host.Run(3);
+            Assert.Single(lost);
+        }
+        finally
+        {
+            PeerFinder.Stop(true);
+        }
+    }
+}
