@@ -110,11 +110,11 @@ public class PeerTests
             Assert.Equal("127.0.0.2", Assert.Single(PeerFinder.GetClientList()).Client.IP);
 
             Thread.Sleep(300);
-            float quietSince = Time.timeSinceLevelLoad;
-            while (lost.Count == 0 && Time.timeSinceLevelLoad < quietSince + 10)
-                Host.Step(0.05f);
+            Host.Run(NetworkUtilities.NetworkDelayBeforeAssumingMessageSent - 0.5f, 0.05f);
+            Assert.Empty(lost);
+            Host.Run(1.0f, 0.05f);
             Assert.Equal(new[] { "Ghost" }, lost);
-            Assert.InRange(Time.timeSinceLevelLoad - quietSince, NetworkUtilities.NetworkDelayBeforeAssumingMessageSent, NetworkUtilities.NetworkDelayBeforeAssumingMessageSent + 0.5f);
+            Assert.Empty(PeerFinder.GetClientList());
             Host.Run(3);
             Assert.Single(lost);
         }
