@@ -215,7 +215,7 @@ namespace UnityEngine
                     field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     field.SetValue(target, Activator.CreateInstance(type));
-                else if (type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type))
+                else if (type.IsClass && Attribute.IsDefined(type, typeof(SerializableAttribute)) && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type))
                 {
                     object value = Activator.CreateInstance(type);
                     FillSerializedFields(value, depth + 1);
