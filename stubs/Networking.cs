@@ -21,7 +21,6 @@ namespace UnityEngine
     {
         internal int id;
 
-        public static NetworkViewID unassigned { get { return new NetworkViewID(); } }
         public override string ToString() { return "ViewID " + id; }
     }
 
@@ -104,7 +103,6 @@ namespace UnityEngine
         public BitStream(List<object> valuesToRead) { values = valuesToRead; next = 0; }
 
         public bool isReading { get { return next >= 0; } }
-        public bool isWriting { get { return next < 0; } }
 
         public void Serialize(ref Vector3 value) { value = (Vector3)Pass(value); }
         public void Serialize(ref Quaternion value) { value = (Quaternion)Pass(value); }
