@@ -15,29 +15,31 @@ public class InternalTouchManager
 	//Returns false for an ID that isn't down this frame
 	public static bool GetTouchPhase(int TouchID, out TouchPhaseEnum Phase)
 	{
-		Phase = TouchPhaseEnum.CANCELED;
-		foreach(Touch CurTouch in Input.touches)
-		{
-			if(CurTouch.fingerId == TouchID)
-			{
-				Phase = (TouchPhaseEnum)(int)CurTouch.phase;
-				return true;
-			}
-		}
-		return false;
+		Touch FoundTouch;
+		bool bFound = FindTouch(TouchID, out FoundTouch);
+		Phase = (TouchPhaseEnum)(int)FoundTouch.phase;
+		return bFound;
 	}
 	
 	public static bool GetTouchPosition(int TouchID, out Vector2 Position)
 	{
-		Position = new Vector2(0, 0);
+		Touch FoundTouch;
+		bool bFound = FindTouch(TouchID, out FoundTouch);
+		Position = FoundTouch.position;
+		return bFound;
+	}
+	
+	private static bool FindTouch(int TouchID, out Touch FoundTouch)
+	{
 		foreach(Touch CurTouch in Input.touches)
 		{
 			if(CurTouch.fingerId == TouchID)
 			{
-				Position = CurTouch.position;
+				FoundTouch = CurTouch;
 				return true;
 			}
 		}
+		FoundTouch = new Touch();
 		return false;
 	}
 }
