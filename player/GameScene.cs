@@ -246,8 +246,8 @@ public class GameScene
             screen.AppendLine("[" + Buttons.Count + "] " + label);
             return;
         }
-        foreach (Component c in go.GetComponentsInChildren<Component>())
-            if (c.gameObject == go && TextOf(c) != "")
+        foreach (Component c in go.GetComponents<Component>())
+            if (TextOf(c) != "")
                 screen.AppendLine(TextOf(c));
         for (int i = 0; i < go.transform.childCount; ++i)
             Show(go.transform.GetChild(i).gameObject, screen);
@@ -273,9 +273,8 @@ public class GameScene
         GameObject dragged = Find(draggedName), target = Find(targetName);
         if (dragged == null || target == null)
             return false;
-        foreach (Component c in target.GetComponentsInChildren<Component>())
-            if (c.gameObject == target)
-                Host.Call(c, "OnTriggerEnter", dragged.GetComponent<Collider>());
+        foreach (Component c in target.GetComponents<Component>())
+            Host.Call(c, "OnTriggerEnter", dragged.GetComponent<Collider>());
         return true;
     }
 

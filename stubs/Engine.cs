@@ -30,7 +30,7 @@ namespace UnityEngine
         // Clones the whole object tree; references inside it point at the copies.
         public static Object Instantiate(Object original)
         {
-            GameObject source = original as GameObject ?? ((Component)original).gameObject;
+            GameObject source = (GameObject)original;
             Dictionary<Object, Object> copies = new Dictionary<Object, Object>();
             GameObject clone = CloneTree(source, null, copies);
             clone.name = source.name + "(Clone)";
@@ -50,7 +50,7 @@ namespace UnityEngine
             }
             if (clone.activeSelf)
                 Host.Activate(clone);
-            return original is GameObject ? clone : copies[original];
+            return clone;
         }
 
         static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> copies)
@@ -92,11 +92,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 
@@ -162,6 +158,15 @@ namespace UnityEngine
             return null;
         }
 
+        public T[] GetComponents<T>() where T : class
+        {
+            List<T> found = new List<T>();
+            foreach (Component c in components)
+                if (c is T && c)
+                    found.Add(c as T);
+            return found.ToArray();
+        }
+
         public T GetComponentInChildren<T>() where T : class
         {
             T[] found = GetComponentsInChildren<T>();
@@ -179,9 +184,7 @@ namespace UnityEngine
         {
             if (!go.activeInHierarchy)
                 return;
-            foreach (Component c in go.components)
-                if (c is T && c)
-                    found.Add(c as T);
+            found.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.transform.children)
                 Collect(child.gameObject, found);
         }

@@ -64,7 +64,7 @@ namespace UnityEngine
     }
 
     // Plays nothing: it keeps the volume and the clips it was asked to play.
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         public float volume = 1;
         public List<AudioClip> played = new List<AudioClip>();

@@ -73,7 +73,7 @@ namespace UnityEngine
         public object[] args;
     }
 
-    public class NetworkView : Behaviour
+    public class NetworkView : Component
     {
         public Component observed;
         public NetworkStateSynchronization stateSynchronization = NetworkStateSynchronization.ReliableDeltaCompressed;
