@@ -123,4 +123,42 @@ public class PeerTests
             PeerFinder.Stop(true);
         }
     }
+
+    // A fake asker on loopback keeps sending its connect request after the prompt is accepted.
+    [Fact]
+    public void AnAcceptedConnectIsPromptedOnce()
+    {
+        const int port = 47110;
+        Host.Reset();
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        int prompts = 0;
+        NetworkUtilities.PromptForConnectRequest = Client =>
+        {
+            ++prompts;
+            PeerFinder.AcceptConnectRequest();
+        };
+        NetworkUtilities.HandleHostJoin = (JoinedHost, bIsServer) => NetworkManager.JoinHost(JoinedHost, bIsServer);
+        PeerFinder.AnnounceAddress = IPAddress.Loopback;
+        PeerFinder.Start(port);
+        try
+        {
+            byte[] request = new byte[] { 0xFA, 0x7D, 0x64, 0x15 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;0")).ToArray();
+            using (UdpClient asker = new UdpClient())
+            {
+                for (int i = 0; i < 30; ++i)
+                {
+                    asker.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    Host.Step(0.05f);
+                    Thread.Sleep(50);
+                }
+            }
+            Host.Run(NetworkUtilities.NetworkDelayBeforeAssumingMessageSent, 0.05f);
+            Assert.Equal(1, prompts);
+        }
+        finally
+        {
+            PeerFinder.Stop(true);
+            TimeSync.Stop(true);
+        }
+    }
 }

@@ -80,8 +80,7 @@ public class NetworkManager : MonoBehaviour
             Network.Connect(Host.IP, PeerFinder.AppPort + 2);
         }
         
-        //####LOGIC: Stop looking, but let the finder keep answering until the other side has surely heard it.
-        PeerFinder.Stop();
+        //####LOGIC: Keep the finder answering until the other side has surely heard it; PlayerJoined stops it then.
         Inst.Invoke("PlayerJoined", NetworkUtilities.NetworkDelayBeforeAssumingMessageSent);
         return true;
     }
@@ -91,6 +90,7 @@ public class NetworkManager : MonoBehaviour
     private void PlayerJoined()
     {
         PeerFinder.PlayerJoined();
+        PeerFinder.Stop();
     }
     
     
