@@ -81,6 +81,20 @@ public class PeerTests
         Assert.Same(low, NetworkUtilities.GetServerHostForConnection(new List<NetworkUtilities.NetworkHost> { high, low }));
     }
 
+    // A fake peer on loopback: the packet goes to the finder once a frame for 1.5 s.
+    static void SendEachFrame(byte[] packet, int port)
+    {
+        using (UdpClient fake = new UdpClient())
+        {
+            for (int i = 0; i < 30; ++i)
+            {
+                fake.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, port));
+                Host.Step(0.05f);
+                Thread.Sleep(50);
+            }
+        }
+    }
+
     // A fake peer announces on loopback, then goes quiet.
     [Fact]
     public void APeerIsListedOnceAndDroppedAfterItsSilence()
@@ -97,15 +111,7 @@ public class PeerTests
         {
             byte[] magic = { 0xFA, 0x7D, 0x64, 0x14 };
             byte[] announce = magic.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray();
-            using (UdpClient ghost = new UdpClient())
-            {
-                for (int i = 0; i < 30; ++i)
-                {
-                    ghost.Send(announce, announce.Length, new IPEndPoint(IPAddress.Loopback, port));
-                    Host.Step(0.05f);
-                    Thread.Sleep(50);
-                }
-            }
+            SendEachFrame(announce, port);
             Assert.Equal(new[] { "Ghost" }, found);
             Assert.Equal("127.0.0.2", Assert.Single(PeerFinder.GetClientList()).Client.IP);
 
@@ -143,15 +149,7 @@ public class PeerTests
         try
         {
             byte[] request = new byte[] { 0xFA, 0x7D, 0x64, 0x15 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;0")).ToArray();
-            using (UdpClient asker = new UdpClient())
-            {
-                for (int i = 0; i < 30; ++i)
-                {
-                    asker.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, port));
-                    Host.Step(0.05f);
-                    Thread.Sleep(50);
-                }
-            }
+            SendEachFrame(request, port);
             Host.Run(NetworkUtilities.NetworkDelayBeforeAssumingMessageSent, 0.05f);
             Assert.Equal(1, prompts);
         }
