@@ -139,8 +139,9 @@ public class NetworkedTests
         Host.Reset();
         Ship ship = Make<Ship>("Ship");
         ship.CallRPC("Boom", RPCMode.All);
+        ship.CallRPC("Hit", RPCMode.All, 5);
         Host.Step(0.1f);
-        Assert.Equal(new[] { "Boom" }, ship.Calls);
+        Assert.Equal(new[] { "Boom", "Hit 5" }, ship.Calls);
     }
 
     [Fact]
@@ -204,5 +205,15 @@ public class NetworkedTests
         SentRPC announce = Assert.Single(clientTurret.networkView.sent);
         Assert.Equal("Announce", announce.name);
         Assert.Equal(RPCMode.Server, announce.mode);
+
+        // The client spawned twice while the server spawned once, so the server's next ID is for its third slot.
+        NetworkViewID[] ids = { Network.AllocateViewID(), Network.AllocateViewID(), Network.AllocateViewID(), Network.AllocateViewID() };
+        clientTurret.NetIDsToCache = 3;
+        for (int i = 0; i < 3; ++i)
+            clientTurret.networkView.RPC("GotID", RPCMode.All, ids[i], i);
+        clientTurret.Spawn(prefab);
+        clientTurret.Spawn(prefab);
+        clientTurret.networkView.RPC("GotID", RPCMode.All, ids[3], 2);
+        Assert.Equal(new[] { ids[2], ids[3] }, clientTurret.Queue);
     }
 }

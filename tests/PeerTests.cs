@@ -95,6 +95,50 @@ public class PeerTests
         }
     }
 
+    // A device whose network has no route to the announce address: every send fails, and the finder runs on.
+    [Fact]
+    public void AFinderWhoseSendsFailKeepsRunning()
+    {
+        string alone = "gpc" + Environment.ProcessId;
+        try
+        {
+            Run("ip", "netns add " + alone);
+            Run("ip", "-n " + alone + " link set lo up");
+            string output = Run("ip", "netns exec " + alone + " dotnet " + Path.Combine(AppContext.BaseDirectory, "Example.dll") + " peer 47000 10.233.79.2 Alone wait 2");
+            Assert.Contains("started Alone", output);
+        }
+        finally
+        {
+            Process.Start("ip", "netns del " + alone).WaitForExit();
+        }
+    }
+
+    // Starting the finder or the clock sync again stops the thread that is running first.
+    [Fact]
+    public void StartingAgainLeavesOneThreadOnThePort()
+    {
+        const int port = 47120;
+        Host.Reset();
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        List<string> found = new List<string>();
+        NetworkUtilities.PeerFoundDelegate = Client => found.Add(Client.ClientName);
+        PeerFinder.AnnounceAddress = IPAddress.Loopback;
+        PeerFinder.Start(port);
+        PeerFinder.Start(port);
+        TimeSync.Start(port + 1, NetworkUtilities.NetworkHost.CreateHost("127.0.0.2"));
+        TimeSync.Start(port + 1, NetworkUtilities.NetworkHost.CreateHost("127.0.0.2"));
+        try
+        {
+            SendEachFrame(new byte[] { 0xFA, 0x7D, 0x64, 0x14 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray(), port);
+            Assert.Equal(new[] { "Ghost" }, found);
+        }
+        finally
+        {
+            PeerFinder.Stop(true);
+            TimeSync.Stop(true);
+        }
+    }
+
     // A fake peer announces on loopback, then goes quiet.
     [Fact]
     public void APeerIsListedOnceAndDroppedAfterItsSilence()
@@ -149,6 +193,11 @@ public class PeerTests
         try
         {
             byte[] request = new byte[] { 0xFA, 0x7D, 0x64, 0x15 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;0")).ToArray();
+            // The first request arrives while the finder has seen only the level's first frame.
+            PeerFinder.Update();
+            using (UdpClient early = new UdpClient())
+                early.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, port));
+            Thread.Sleep(300);
             SendEachFrame(request, port);
             Host.Run(NetworkUtilities.NetworkDelayBeforeAssumingMessageSent, 0.05f);
             Assert.Equal(1, prompts);

@@ -138,5 +138,11 @@ public class TouchTests
         Assert.Equal(0.255f, moving.GetCurrentScreenSpaceAnchorPosition(0).x, 3);
         Frame(At(1, TouchPhase.Began, 700, 500));
         Assert.Equal(new Vector2(0.8f, 0.2f), moving.GetCurrentScreenSpaceAnchorPosition(1));
+
+        // Initialized again for a parameter change: still two thumbs, each at its stick's anchor.
+        moving.Initialize();
+        moving.Draw();
+        Frame();
+        Assert.Equal(new[] { -300.0, 300.0 }, Host.Roots.FindAll(root => root && root.name == "TouchPoint").ConvertAll(root => System.Math.Round(root.transform.position.x)));
     }
 }

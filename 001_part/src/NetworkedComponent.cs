@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Reflection;
 
 
 
@@ -261,7 +262,7 @@ public class NetworkedComponent : MonoBehaviour
 	{
         if (!Network.isClient && !Network.isServer)
         {
-            Invoke(RPCName, 0);
+            GetType().GetMethod(RPCName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, args);
         }
         else
         {

@@ -74,7 +74,7 @@ public class NetworkedSpawnerComponent : NetworkedComponent
     [RPC]
     private void GotID(NetworkViewID NewID, int Index)
     {
-        QueuedIDs.Insert(Index, NewID);
+        QueuedIDs.Add(NewID);
         if (QueuedIDs.Count == NetIDsToCache)
         {
             bWaitingOnIDQueue = false;

@@ -108,14 +108,14 @@ public class PeerFinder
 	public static void Start(int PortToUse)
 	{
 		Log("Starting PeerFinder");
-		ResetPeerFinderData();
-		NetworkUtilities.GetIP();
-		NetworkUtilities.GetDeviceName();
-		
 		if(bKeepLooking)
 		{
 			Stop(true);
 		}
+		
+		ResetPeerFinderData();
+		NetworkUtilities.GetIP();
+		NetworkUtilities.GetDeviceName();
 		
 		AppPort = PortToUse;
 		
@@ -391,10 +391,11 @@ public class PeerFinder
 			System.Buffer.BlockCopy(MagicBytes, 0, TotalBytesToSend, 0, MagicBytes.Length);
 			System.Buffer.BlockCopy(StringBytes, 0, TotalBytesToSend, MagicBytes.Length, StringBytes.Length);		
 
-			UdpClient Client = new UdpClient(AppPort, AddressFamily.InterNetwork);
-			Client.Connect(Destination);
-			Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
-			Client.Close();
+			using(UdpClient Client = new UdpClient(AppPort, AddressFamily.InterNetwork))
+			{
+				Client.Connect(Destination);
+				Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
+			}
 		}
 		catch(SocketException EmptyLine)
 		{
@@ -461,7 +462,7 @@ public class PeerFinder
 			
 			if(ReceivedPacketType == PacketType.Packet_Announce)
 			{
-				string FoundClientData = Encoding.ASCII.GetString(RawBytes, AnnounceMagic.Length, RawBytes.Length - AnnounceMagic.Length);
+				string FoundClientData = Encoding.UTF8.GetString(RawBytes, AnnounceMagic.Length, RawBytes.Length - AnnounceMagic.Length);
 				
 				int SeparatorIndex = FoundClientData.IndexOf(";");
 				string ClientIP = FoundClientData.Substring(0, SeparatorIndex);						
@@ -493,7 +494,7 @@ public class PeerFinder
 					bPendingConnectRequest = true;
 				}
 				//If this person is already pending, queue the invalid
-				else if(ClientIP != PendingRequest.IP)
+				else if(PendingRequest != null && ClientIP != PendingRequest.IP)
 				{
 					IPEndPoint RequestDestination = new IPEndPoint(IPAddress.Parse(ClientIP), AppPort);
 					SendUDPPacket(ref RequestDestination, OutgoingData, ref ConnectInvalidMagic);
@@ -651,8 +652,8 @@ public class PeerFinder
 		bPendingConnectRequest = false;
 		bConnectInProgress = false;
 		GameRequestedConnection = null;
-		DelayUntilReconnect = Time.timeSinceLevelLoad + NetworkUtilities.NetworkDelayBeforeAssumingMessageSent;
-		DelayStopSendingInvalid = Time.timeSinceLevelLoad + NetworkUtilities.NetworkDelayBeforeAssumingMessageSent;
+		DelayUntilReconnect = LastGameTickTime + NetworkUtilities.NetworkDelayBeforeAssumingMessageSent;
+		DelayStopSendingInvalid = LastGameTickTime + NetworkUtilities.NetworkDelayBeforeAssumingMessageSent;
 	}
 
 	public static void PlayerJoined()

@@ -93,14 +93,14 @@ public class TimeSync
 	public static void Start(int PortToUse, NetworkUtilities.NetworkHost PeerToSyncWith)
 	{
 		Log("Starting TimeSync");
-		ResetTimeSyncData();
-		NetworkUtilities.GetIP();
-		NetworkUtilities.GetDeviceName();
-		
 		if(bKeepSyncing)
 		{
 			Stop(true);
 		}
+		
+		ResetTimeSyncData();
+		NetworkUtilities.GetIP();
+		NetworkUtilities.GetDeviceName();
 		
 		AppPort = PortToUse;
 		OtherPeer = PeerToSyncWith;
@@ -148,10 +148,11 @@ public class TimeSync
 			System.Buffer.BlockCopy(MagicBytes, 0, TotalBytesToSend, 0, MagicBytes.Length);
 			System.Buffer.BlockCopy(StringBytes, 0, TotalBytesToSend, MagicBytes.Length, StringBytes.Length);		
 
-			UdpClient Client = new UdpClient(AppPort, AddressFamily.InterNetwork);
-			Client.Connect(Destination);
-			Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
-			Client.Close();
+			using(UdpClient Client = new UdpClient(AppPort, AddressFamily.InterNetwork))
+			{
+				Client.Connect(Destination);
+				Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
+			}
 		}
 		catch(SocketException EmptyLine)
 		{

@@ -71,6 +71,9 @@ public class TouchManager
 	
 	public void RemoveTouchIDToTrack(int TouchID)
 	{
+		if(TrackingMonitors == null)
+			return;
+		
 		// At most one entry can match, because SetTouchIDToTrack never adds a duplicate ID.
 		for(int i = 0; i < TrackingMonitors.Count; ++i)
 		{

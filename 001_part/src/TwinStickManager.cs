@@ -70,9 +70,16 @@ public class TwinStickManager {
 	
 	protected void InitJoystick(int CurrentJoystickID){
 		Joystick CurrentJoystick = new Joystick();
-		// The joystick is added before ResetToBaseAnchor because that method indexes Joysticks by
-		// ID. This requires Joysticks.Count to equal CurrentJoystickID on entry.
-		Joysticks.Add(CurrentJoystick);
+		// The joystick takes its ID's slot before ResetToBaseAnchor because that method indexes
+		// Joysticks by ID. A stick already in the slot (Initialize called again) is replaced, images too.
+		if(CurrentJoystickID < Joysticks.Count){
+			Object.Destroy(((Joystick)Joysticks[CurrentJoystickID]).TouchPointImage.gameObject);
+			Object.Destroy(((Joystick)Joysticks[CurrentJoystickID]).BackgroundImage.gameObject);
+			Joysticks[CurrentJoystickID] = CurrentJoystick;
+		}
+		else{
+			Joysticks.Add(CurrentJoystick);
+		}
 		CurrentJoystick.BeingTouchedBy = -1; //Not being tapped yet
 		// ID 0 gives (0.2, 0.2) and ID 1 gives (0.8, 0.2).
 		CurrentJoystick.BaseAnchor = new Vector2(0.2f + 0.6f * CurrentJoystickID, 0.2f); //Bottom corners inset by 20%
