@@ -50,7 +50,7 @@ public class PhoneTests
         Assert.Same(play.Phone.outboxScreen, play.Phone.currentScreen);
         string inbox = play.Tap("Back");
         Assert.Same(play.Phone.inboxScreen, play.Phone.currentScreen);
-        Assert.DoesNotContain("Back", inbox);
+        Assert.Contains("Back", inbox);
         Assert.Contains("Trademarks", play.Tap("Notes"));
         Assert.Contains("Console", play.Tap("Games"));
         string home = play.Tap("Home");

@@ -103,7 +103,7 @@ public class StoreTests
         play.Tap("Mail");
         string outbox = play.Tap("Sent");
         Assert.Contains("Sent message: I | Cease & Desist - " + mark.word + " | iFruit Store", outbox);
-        Assert.Contains("To: iFruit Store\n", play.Tap("Cease & Desist - " + mark.word));
+        Assert.Contains("To: iFruit Store\n", play.Tap("Sent message: I | Cease & Desist - " + mark.word + " | iFruit Store"));
 
         play.Tap("Home");
         play.Tap("Power");

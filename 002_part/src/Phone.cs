@@ -147,10 +147,10 @@ public class Phone : MonoBehaviour
         if (previousScreens.Count > 0)
         {
             ChangeScreen(previousScreens[previousScreens.Count - 1]);
-            int removeNum = Mathf.Min(previousScreens.Count, 2);
+            int removeNum = Mathf.Min(previousScreens.Count, previousScreens.Count - previousScreens.IndexOf(currentScreen));
             previousScreens.RemoveRange(previousScreens.Count - removeNum, removeNum);
 
-            if (removeNum <= 2)
+            if (previousScreens.Count == 0)
             {
                 bottomBanner.backIcon.SetActive(false);
             }
@@ -330,7 +330,7 @@ public class Phone : MonoBehaviour
         MailInfo.Inst.OutboxMessages.Add(message);
 
         Message message2 = new Message(message);
-        message2.to = "iFruit Store";
+        message2.to = sending.cc.Text.Substring(4);
         MailInfo.Inst.OutboxMessages.Add(message2);
 
         audio.PlayOneShot(audioClips.emailSent);

@@ -184,7 +184,7 @@ public class TrademarkInfo : MonoBehaviour
             if (game.title.ToUpper().Contains(t.word.ToUpper()))
             {
                 if (t.company == game.company) // same companies
-                    return null;
+                    continue;
                 if (t.platforms != null && t.genres != null)
                 {
                     foreach (ePlatform p in t.platforms)
