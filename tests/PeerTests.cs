@@ -13,6 +13,9 @@ using Xunit;
 
 public class PeerTests
 {
+    static readonly string Example = Path.Combine(AppContext.BaseDirectory, "Example.dll");
+    static readonly byte[] GhostAnnounce = new byte[] { 0xFA, 0x7D, 0x64, 0x14 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray();
+
     static string Run(string file, string args)
     {
         ProcessStartInfo start = new ProcessStartInfo(file, args);
@@ -38,7 +41,6 @@ public class PeerTests
     public void TwoDevicesFindEachOtherConnectAndAgreeOnTheClock()
     {
         string a = "gpa" + Environment.ProcessId, b = "gpb" + Environment.ProcessId;
-        string example = Path.Combine(AppContext.BaseDirectory, "Example.dll");
         try
         {
             Run("ip", "netns add " + a);
@@ -50,10 +52,10 @@ public class PeerTests
             Run("ip", "-n " + b + " link set vb" + Environment.ProcessId + " up");
 
             string alpha = null, beta = null;
-            Thread first = new Thread(() => alpha = Run("ip", "netns exec " + a + " dotnet " + example + " peer 47000 10.233.77.2 Alpha wait 9"));
+            Thread first = new Thread(() => alpha = Run("ip", "netns exec " + a + " dotnet " + Example + " peer 47000 10.233.77.2 Alpha wait 9"));
             first.Start();
             Thread.Sleep(1500);
-            beta = Run("ip", "netns exec " + b + " dotnet " + example + " peer 47000 10.233.77.1 Beta connect 8");
+            beta = Run("ip", "netns exec " + b + " dotnet " + Example + " peer 47000 10.233.77.1 Beta connect 8");
             first.Join();
 
             Assert.Contains("found Beta 10.233.77.2", alpha);
@@ -104,7 +106,7 @@ public class PeerTests
         {
             Run("ip", "netns add " + alone);
             Run("ip", "-n " + alone + " link set lo up");
-            string output = Run("ip", "netns exec " + alone + " dotnet " + Path.Combine(AppContext.BaseDirectory, "Example.dll") + " peer 47000 10.233.79.2 Alone wait 2");
+            string output = Run("ip", "netns exec " + alone + " dotnet " + Example + " peer 47000 10.233.79.2 Alone wait 2");
             Assert.Contains("started Alone", output);
         }
         finally
@@ -129,7 +131,7 @@ public class PeerTests
         TimeSync.Start(port + 1, NetworkUtilities.NetworkHost.CreateHost("127.0.0.2"));
         try
         {
-            SendEachFrame(new byte[] { 0xFA, 0x7D, 0x64, 0x14 }.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray(), port);
+            SendEachFrame(GhostAnnounce, port);
             Assert.Equal(new[] { "Ghost" }, found);
         }
         finally
@@ -153,9 +155,7 @@ public class PeerTests
         PeerFinder.Start(port);
         try
         {
-            byte[] magic = { 0xFA, 0x7D, 0x64, 0x14 };
-            byte[] announce = magic.Concat(Encoding.ASCII.GetBytes("127.0.0.2;Ghost")).ToArray();
-            SendEachFrame(announce, port);
+            SendEachFrame(GhostAnnounce, port);
             Assert.Equal(new[] { "Ghost" }, found);
             Assert.Equal("127.0.0.2", Assert.Single(PeerFinder.GetClientList()).Client.IP);
 
