@@ -1,4 +1,4 @@
-// The example of the 001 library, on the engine stand-in.
+// The example of the library (library/), on the engine stand-in.
 //   peer PORT ANNOUNCE_ADDRESS NAME connect|wait SECONDS
 //     finds the other device, connects (accepting any prompt) and syncs the clocks
 //   touch [SCRIPT] [--anchor-moves] [--tap-moves-anchor]

@@ -1,4 +1,4 @@
-// The host's part for the phone game (002_part): builds the objects the game scene holds, wires
+// The host's part for the phone game (game/): builds the objects the game scene holds, wires
 // each button to the method it calls, runs frames and shows what is on screen. Blank placeholders
 // stand in for art and sound.
 using System.Collections.Generic;
