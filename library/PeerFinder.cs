@@ -397,9 +397,9 @@ public class PeerFinder
 				Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
 			}
 		}
-		catch(SocketException EmptyLine)
+		catch(SocketException SendException)
 		{
-			EmptyLine.ToString();
+			SendException.ToString();
 		}
 	}
 	
@@ -479,10 +479,10 @@ public class PeerFinder
 			//Received a ConnectRequest
 			else if(ReceivedPacketType == PacketType.Packet_ConnectRequest)
 			{
-				string ReceivedData = Encoding.ASCII.GetString(RawBytes, AnnounceMagic.Length, RawBytes.Length - AnnounceMagic.Length);
+				string ReceivedData = Encoding.ASCII.GetString(RawBytes, ConnectMagic.Length, RawBytes.Length - ConnectMagic.Length);
 				
 				string ClientIP = ReceivedData.Substring(0, ReceivedData.Length - 2);
-				bool bReceivedShouldBeWeb = ReceivedData.EndsWith("1");
+				bool bReceivedShouldBeServer = ReceivedData.EndsWith("1");
 
 				string OutgoingData = NetworkUtilities.GetIP();
 				
@@ -490,7 +490,7 @@ public class PeerFinder
 				//Ignore this to prevent loops.  If the connect request is finished and we're retrying, we'd otherwise keep the game percolating
 				if(!bConnectInProgress && LastGameTickTime > DelayUntilReconnect)
 				{
-					HandleConnectRequest(ClientIP, bReceivedShouldBeWeb);				
+					HandleConnectRequest(ClientIP, bReceivedShouldBeServer);				
 					bPendingConnectRequest = true;
 				}
 				//If this person is already pending, queue the invalid
@@ -545,9 +545,9 @@ public class PeerFinder
 				}
 			}
 		}
-		catch(SocketException Inexplicable)
+		catch(SocketException ReadException)
 		{
-			Inexplicable.ToString();
+			ReadException.ToString();
 		}
 		finally
 		{
@@ -555,9 +555,9 @@ public class PeerFinder
 			{
 				DataClient.Close();
 			}
-			catch(SocketException dumb)
+			catch(SocketException CloseException)
 			{
-				dumb.ToString();
+				CloseException.ToString();
 			}
 		}
 		return ReceivedPacketType;

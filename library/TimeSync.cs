@@ -154,9 +154,9 @@ public class TimeSync
 				Client.Send(TotalBytesToSend, TotalBytesToSend.Length);
 			}
 		}
-		catch(SocketException EmptyLine)
+		catch(SocketException SendException)
 		{
-			EmptyLine.ToString();
+			SendException.ToString();
 		}
 	}
 	//So we can tell which kind of packet we got
@@ -272,9 +272,9 @@ public class TimeSync
 				}
 			}
 		}
-		catch(SocketException Inexplicable)
+		catch(SocketException ReadException)
 		{
-			Inexplicable.ToString();
+			ReadException.ToString();
 		}
 		finally
 		{
@@ -282,9 +282,9 @@ public class TimeSync
 			{
 				DataClient.Close();
 			}
-			catch(SocketException dumb)
+			catch(SocketException CloseException)
 			{
-				dumb.ToString();
+				CloseException.ToString();
 			}
 		}
 		return ReceivedPacketType;
