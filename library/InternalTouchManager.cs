@@ -17,7 +17,7 @@ public class InternalTouchManager
 	{
 		Touch FoundTouch;
 		bool bFound = FindTouch(TouchID, out FoundTouch);
-		Phase = (TouchPhaseEnum)(int)FoundTouch.phase;
+		Phase = (TouchPhaseEnum)FoundTouch.phase;
 		return bFound;
 	}
 	

@@ -430,8 +430,7 @@ public class PeerFinder
 		DataClient.Client.ReceiveTimeout = 100;
 		try
 		{
-			byte[] RawBytes = null;
-			RawBytes = DataClient.Receive(ref RemoteAddress);
+			byte[] RawBytes = DataClient.Receive(ref RemoteAddress);
 			
 			DataClient.Close();
 			//#######CHEAP: Dirty inefficient way to do packet read, but it works for the small number of devices we have

@@ -187,8 +187,7 @@ public class TimeSync
 		try
 		{
 		
-			byte[] RawBytes = null;
-			RawBytes = DataClient.Receive(ref RemoteAddress);
+			byte[] RawBytes = DataClient.Receive(ref RemoteAddress);
 			
 			DataClient.Close();
 			//#######CHEAP: Dirty inefficient way to do packet read, but it works for the small number of devices we have
@@ -409,6 +408,6 @@ public class TimeSync
 		{
 			Total += SyncRecords[IndexSyncRound].GetEstimatedOffset();
 		}
-		CalculatedOffset = Total / (float)SyncRecords.Count;
+		CalculatedOffset = Total / SyncRecords.Count;
 	}
 }
